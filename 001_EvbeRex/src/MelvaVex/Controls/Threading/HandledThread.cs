@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace MelvaVex.Controls.Threading
+{
+	/// <summary>
+	/// Usage: new HandledThread(() => { method();}).Start();
+	/// </summary>
+	public class HandledThread
+	{
+		/// <summary>
+		/// The default rethrows. It runs on a fresh thread, so the exception goes unhandled there
+		/// and ends the process.
+		/// </summary>
+		public static Action<Exception> GlobalExceptionHandler =
+			(e) => { throw e; };
+		private static List<Thread> aliveThreads = new List<Thread>();
+
+		private Thread _thread;
+		
+		public HandledThread(Action threadAction)
+		{
+            _thread = new Thread(() =>
+            {
+                try
+                {
+                    threadAction.Invoke();
+                }
+                //swallow, because this is thrown by Abort method
+                catch (ThreadAbortException) { }
+                catch (Exception e)
+                {
+                    // The handler runs on its own thread, so a throwing handler never throws
+                    // inside this catch.
+                    new Thread(() => GlobalExceptionHandler(e)).Start();
+                }
+            });
+		}
+
+		public static void KillAllThreads()
+		{
+			foreach (var thread in aliveThreads)
+			{
+				thread.Abort();
+			}
+			aliveThreads.Clear();
+		}
+
+		public void Start()
+		{
+			aliveThreads.Add(_thread);
+			_thread.Start();
+			aliveThreads.Remove(_thread);
+		}
+		public void Abort()
+		{
+			_thread.Abort();
+			aliveThreads.Remove(_thread);
+		}
+		public void Join()
+		{
+			_thread.Join();
+		}
+		public void Join(int milliseconds)
+		{
+			_thread.Join(milliseconds);
+		}
+	}
+}
