@@ -22,7 +22,10 @@ namespace EvbeRex
       AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
       try
       {
-        Application.Run(new PanoramaForm());
+        if (File.Exists(Path.Combine(XmlHelper.XmlsPath, "errorfound")))
+          RecoveryProcess();
+        else
+          Application.Run(new PanoramaForm());
       }
       catch (Exception ex)
       {
@@ -32,9 +35,7 @@ namespace EvbeRex
 
     static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
     {
-      // The event's exception object is not passed on, so the saved file for this path records
-      // only a plain exception with no original message or stack trace.
-      CatastrophicExceptionHandler(new Exception());
+      CatastrophicExceptionHandler((Exception)e.ExceptionObject);
     }
 
     private static void CatastrophicExceptionHandler(Exception ex)

@@ -55,7 +55,7 @@ namespace EvbeRex.XmlData
             {
                 // Computed on first use and cached for the rest of the process.
                 if (_appPath == null)
-                    _appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                    _appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
                 return _appPath;
             }
@@ -81,7 +81,7 @@ namespace EvbeRex.XmlData
         {
             get
             {
-                return Path.Combine(AppPath, "XmlData\\Images");
+                return Path.Combine(AppPath, "XmlData/Images");
             }
         }
 
@@ -90,7 +90,7 @@ namespace EvbeRex.XmlData
             get
             {
                 // The trailing separator is part of the returned path.
-                return Path.Combine(AppPath, "TempData\\");
+                return Path.Combine(AppPath, "TempData/");
             }
         }
 
@@ -98,7 +98,7 @@ namespace EvbeRex.XmlData
         {
             get
             {
-                return Path.Combine(AppPath, "TempData\\Images");
+                return Path.Combine(AppPath, "TempData/Images");
             }
         }
 

@@ -35,28 +35,35 @@ namespace MelvaVex.Controls.Threading
                     // inside this catch.
                     new Thread(() => GlobalExceptionHandler(e)).Start();
                 }
+                finally
+                {
+                    lock (aliveThreads)
+                        aliveThreads.Remove(_thread);
+                }
             });
 		}
 
 		public static void KillAllThreads()
 		{
-			foreach (var thread in aliveThreads)
+			foreach (var thread in aliveThreads.ToArray())
 			{
 				thread.Abort();
 			}
-			aliveThreads.Clear();
+			lock (aliveThreads)
+				aliveThreads.Clear();
 		}
 
 		public void Start()
 		{
-			aliveThreads.Add(_thread);
+			lock (aliveThreads)
+				aliveThreads.Add(_thread);
 			_thread.Start();
-			aliveThreads.Remove(_thread);
 		}
 		public void Abort()
 		{
 			_thread.Abort();
-			aliveThreads.Remove(_thread);
+			lock (aliveThreads)
+				aliveThreads.Remove(_thread);
 		}
 		public void Join()
 		{
