@@ -170,7 +170,7 @@ namespace EvbeRex
                 {
                     SafeInvoke(() =>
                     {
-                        if (!this.IsDisposed)
+                        if (!this.IsDisposed && this.Menu.MenuItems.Contains(this.menuItem2))
                         {
                             // The Start/Cancel item is removed once Update returns, whatever the
                             // result, so each form can run at most one update.

@@ -73,10 +73,13 @@ namespace EvbeRex.Updater
                     theXElement = this.ExtractFirstNews(xElement, 10);
                     theXElement.Save(Path.Combine(XmlHelper.TempXmlsPath, "news.xml"));
                     this.filesToUpdate.Add("news.xml");
+                    this.newVersions.Add(new XElement("fileversion", new XAttribute("filename", "news.xml"), new XAttribute("version", newRSSVersion)));
                     return true;
                 }
                 else
                 {
+                    // Kept for an unchanged feed too, as a run with other changes saves this list.
+                    this.newVersions.Add(new XElement("fileversion", new XAttribute("filename", "news.xml"), new XAttribute("version", newRSSVersion)));
                     return false;
                 }
             }

@@ -764,12 +764,6 @@ namespace MelvaVex.Controls.List
                     }));
                     thread.Start();
                 }
-                else
-                {
-                    int idx = GetIndexForClick(mouseDownPoint.X, mouseDownPoint.Y);
-                    if (_ItemClicked != null)
-                        _ItemClicked(idx > -1 ? sourceItems[idx] : null, EventArgs.Empty);
-                }
             }
 
             if (Math.Abs(e.Y - mouseDownPoint.Y) <= DpiHelper.TouchTollerance)

@@ -182,7 +182,7 @@ namespace MelvaVex.Controls.Panorama
 			if (!resizing)
 			{
 				base.Draw(e);
-				if (Environment.OSVersion.Platform == PlatformID.WinCE)
+				if (!this.DesignMode)
 				{
 					this.DrawTitle(e.Graphics, 0);
 					if (sections.Count > 0)
@@ -283,7 +283,8 @@ namespace MelvaVex.Controls.Panorama
 
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
-			if (this.IsPanoramaVisible)
+			// A mouse also moves with no button pressed; only a pressed one drags.
+			if (this.IsPanoramaVisible && e.Button != MouseButtons.None)
 			{
 				if (mouseDownOnSectionZone && sections.Count > 0)
 				{

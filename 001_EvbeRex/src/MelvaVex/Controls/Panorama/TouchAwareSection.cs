@@ -76,7 +76,7 @@ namespace MelvaVex.Controls.Panorama
                 // end while dragging or bouncing.
                 var src = new Rectangle(0, currentY, realBounds.Width, realBounds.Height);
 
-                g.FillRectangle(ResourceManager.Instance.GetBrush(Color.Black), realBounds);
+                g.FillRectangle(ResourceManager.Instance.GetBrush(Color.Black), 0, 0, realBounds.Width, realBounds.Height);
                 g.DrawImage(offBmp, new Rectangle(0, 0, realBounds.Width, realBounds.Height), src, GraphicsUnit.Pixel);
 
                 // The top shade appears only once the content has been scrolled away from its
