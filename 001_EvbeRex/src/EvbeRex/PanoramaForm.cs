@@ -27,6 +27,8 @@ namespace EvbeRex
         {
             InitializeComponent();
             DpiHelper.Graphics = this.CreateGraphics();
+            // A little wider than the screen, so the title moves slowly as sections change.
+            this.panorama1.TitleWidth = 300.Scale();
             this.panorama1.HandleGesture = this.HandleGesture;
             this.FillSections();
         }
@@ -62,8 +64,6 @@ namespace EvbeRex
             this.panorama1.Name = "panorama1";
             this.panorama1.Size = new Size(240, 268);
             this.panorama1.Title = "WorldCup";
-            // A little wider than the screen, so the title moves slowly as sections change.
-            this.panorama1.TitleWidth = 300;
             // 
             // PanoramaForm
             // 
@@ -80,7 +80,7 @@ namespace EvbeRex
 
         private void FillSections()
         {
-            // The panorama starts with a sample section.
+            // Drops the panorama's sample section, or on a reload the sections built before.
             this.panorama1.ClearSections();
             foreach (var element in XmlHelper.GetSectionsSequence().Elements())
             {
@@ -149,7 +149,7 @@ namespace EvbeRex
             else if (tapped is string)
                 this.genericForm.ShowMatchesForStage(tapped as string);
             else
-                return;
+                return; // the today section's date row opens nothing
             this.genericForm.Show();
         }
 
