@@ -20,6 +20,8 @@ namespace EvbeRex
       // shutdown path.
       HandledThread.GlobalExceptionHandler = CatastrophicExceptionHandler;
       AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+      // On the desktop, failures in the window's own events reach this event instead of Main's catch.
+      Application.ThreadException += (sender, e) => CatastrophicExceptionHandler(e.Exception);
       try
       {
         if (File.Exists(Path.Combine(XmlHelper.XmlsPath, "errorfound")))
