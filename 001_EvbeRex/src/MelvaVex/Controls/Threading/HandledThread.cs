@@ -45,7 +45,10 @@ namespace MelvaVex.Controls.Threading
 
 		public static void KillAllThreads()
 		{
-			foreach (var thread in aliveThreads.ToArray())
+			Thread[] threads;
+			lock (aliveThreads)
+				threads = aliveThreads.ToArray();
+			foreach (var thread in threads)
 			{
 				thread.Abort();
 			}
