@@ -28,7 +28,7 @@ namespace EvbeRex
             InitializeComponent();
             DpiHelper.Graphics = this.CreateGraphics();
             // A little wider than the screen, so the title moves slowly as sections change.
-            this.panorama1.TitleWidth = 300.Scale();
+            this.panorama1.TitleWidth = 400.Scale();
             this.panorama1.HandleGesture = this.HandleGesture;
             this.FillSections();
         }
@@ -62,7 +62,7 @@ namespace EvbeRex
             this.panorama1.BackColor = Color.Black;
             this.panorama1.Location = new Point(0, 0);
             this.panorama1.Name = "panorama1";
-            this.panorama1.Size = new Size(240, 268);
+            this.panorama1.Size = new Size(320, 268);
             this.panorama1.Title = "WorldCup";
             // 
             // PanoramaForm
@@ -70,7 +70,7 @@ namespace EvbeRex
             this.AutoScaleDimensions = new SizeF(96F, 96F);
             this.AutoScaleMode = AutoScaleMode.Dpi;
             this.BackColor = Color.Black;
-            this.ClientSize = new Size(240, 268);
+            this.ClientSize = new Size(320, 268);
             this.Controls.Add(this.panorama1);
             this.Menu = this.mainMenu1;
             this.Name = "PanoramaForm";
@@ -150,12 +150,15 @@ namespace EvbeRex
                 this.genericForm.ShowMatchesForStage(tapped as string);
             else
                 return; // the today section's date row opens nothing
+            // Like the phone's full-screen forms, the details cover the main window.
+            this.genericForm.StartPosition = FormStartPosition.Manual;
+            this.genericForm.Bounds = this.Bounds;
             this.genericForm.Show();
         }
 
         private void menuItem1_Click(object sender, EventArgs e)
         {
-            using (var updater = new UpdaterForm { OnDataUpdatedAction = this.Reload })
+            using (var updater = new UpdaterForm { OnDataUpdatedAction = this.Reload, StartPosition = FormStartPosition.Manual, Bounds = this.Bounds })
             {
                 updater.ShowDialog();
             }
