@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
@@ -7,6 +8,7 @@ using System.Windows.Forms;
 using MelvaVex.Community.UI.Controls.Utils;
 using MelvaVex.Controls.Animations;
 using MelvaVex.Controls.Panorama;
+using MelvaVex.Controls.Threading;
 using Xunit;
 
 namespace WorldCup.BR.Tests
@@ -21,6 +23,11 @@ namespace WorldCup.BR.Tests
                 if (what == "down") OnMouseDown(e);
                 if (what == "move") OnMouseMove(e);
                 if (what == "up") OnMouseUp(e);
+            }
+
+            public void PaintOn(Graphics g)
+            {
+                Draw(new PaintEventArgs(g, ClientRectangle));
             }
         }
 
@@ -91,7 +98,25 @@ namespace WorldCup.BR.Tests
                 panorama.Mouse("up", MouseButtons.Left, 150, 20);
                 Assert.Equal(0, panorama.CurrentSectionIndex);
                 Pump();
+
+                // Sections built anew while the second is shown, fewer than before: the first
+                // new one takes the taps.
+                panorama.Mouse("down", MouseButtons.Left, 200, 20);
+                panorama.Mouse("up", MouseButtons.Left, 100, 20);
+                panorama.ClearSections();
+                panorama.AddSection(Section("c"));
+                panorama.Mouse("down", MouseButtons.Left, 20, y);
+                panorama.Mouse("up", MouseButtons.Left, 20, y);
+                Assert.Equal(new object[] { "b0", "b0", "c0" }, tapped);
+                Pump();
             }
+
+            // A panorama whose Title was never set paints without one.
+            var untitled = new TestPanorama();
+            untitled.ClearSections();
+            using (var bmp = new Bitmap(240, 320))
+            using (var g = Graphics.FromImage(bmp))
+                untitled.PaintOn(g);
         }
 
         [Fact]
@@ -126,7 +151,57 @@ namespace WorldCup.BR.Tests
                 list.Mouse("up", MouseButtons.Left, 20, 5);
                 Assert.Equal(3, clicked.Count);
                 Assert.NotEqual("row0", clicked[2]);
+
+                // A tap on a new list before it was painted hits the new list.
+                list.ListLogic.SourceItems = new BindingList<object> { "new0", "new1" };
+                list.Mouse("down", MouseButtons.Left, 20, 5);
+                list.Mouse("up", MouseButtons.Left, 20, 5);
+                Assert.Equal("new0", clicked[3]);
+
+                var selected = new List<object>();
+                list.ListLogic.SelectedItemChanged += (s, e) => selected.Add(list.ListLogic.SelectedItem);
+                list.ListLogic.SelectedItem = "new1";
+                Assert.Equal(new object[] { "new1" }, selected);
+                Assert.Equal(1, list.ListLogic.CurrentIndex);
             }
+        }
+
+        [Fact]
+        public void ListScrolledAndReplacedWhileItsPagesAreBuiltRaisesNoError()
+        {
+            var errors = new List<Exception>();
+            var handler = HandledThread.GlobalExceptionHandler;
+            HandledThread.GlobalExceptionHandler = e => { lock (errors) errors.Add(e); };
+            var list = new TestList { BackColor = Color.Black };
+            list.HandleClick = o => { };
+            try
+            {
+                using (Host(list))
+                {
+                    for (int round = 0; round < 3; round++)
+                    {
+                        var rows = new BindingList<object>();
+                        for (int i = 0; i < 600; i++)
+                            rows.Add(round + "row" + i);
+                        list.ListLogic.SourceItems = rows;
+                        list.Refresh();
+                        Pump(50);
+                        // About a page a step: each new page starts a builder over the old one.
+                        for (int step = 0; step < 6; step++)
+                        {
+                            list.Mouse("down", MouseButtons.Left, 20, 310);
+                            list.Mouse("move", MouseButtons.Left, 20, 0);
+                            Application.DoEvents();
+                        }
+                    }
+                    Pump(500);
+                }
+            }
+            finally
+            {
+                HandledThread.GlobalExceptionHandler = handler;
+            }
+            Assert.Empty(errors);
         }
 
         [Fact]
@@ -148,6 +223,24 @@ namespace WorldCup.BR.Tests
             StoryBoard.Play(new TimeBoxedAnimation { InitialValue = 480, TargetValue = 0, CalculateDeAcceleration = true, TargetDuration = 120, OnAnimation = values.Add });
             Assert.Equal(0, values.Last());
             Assert.InRange(Environment.TickCount - start, 120, 400);
+
+            // A fling played again starts over and travels as far; one with no speed ends at once.
+            var fling = new DeAcceleratedAnimation { InitialValue = 10, InitialVelocity = 0.1, OnAnimation = values.Add };
+            values.Clear();
+            StoryBoard.Play(fling);
+            int end = values.Last();
+            Assert.True(end > 10);
+            values.Clear();
+            StoryBoard.Play(fling);
+            Assert.Equal(end, values.Last());
+
+            var done = new ManualResetEvent(false);
+            var sb = new StoryBoard();
+            sb.AddAnimation(new DeAcceleratedAnimation { InitialValue = 10, OnAnimation = v => { } });
+            sb.BeginAnimate(() => done.Set());
+            bool ended = done.WaitOne(1000);
+            sb.CancelAsyncAnimate();
+            Assert.True(ended);
         }
 
         [Fact]

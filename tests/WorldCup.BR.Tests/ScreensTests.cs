@@ -115,6 +115,10 @@ namespace WorldCup.BR.Tests
         {
             var calendar = (CalendarSection)Sections[3];
             Assert.Equal(Matches.MatchesByDate.Elements("date").Count(), Field<List<TouchAwareSection.ClickableArea>>(calendar, "clickableAreas").Count);
+            // A drag on a section not drawn since its Bounds were set, then back to the start.
+            ((IControlLogic)calendar).OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 20, 200, 0));
+            ((IControlLogic)calendar).OnMouseMove(new MouseEventArgs(MouseButtons.Left, 1, 20, 150, 0));
+            ((IControlLogic)calendar).OnMouseMove(new MouseEventArgs(MouseButtons.Left, 1, 20, 200, 0));
             Tap(calendar, new DateTime(2014, 6, 13));
 
             var ids = Items.OfType<MatchSelectorFiller>().Select(m => m.Match.StrAttr("id"));

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using EvbeRex;
 using EvbeRex.XmlData;
@@ -23,8 +24,23 @@ public class StartupTests
         worker.Start();
         running.WaitOne(5000);
         var errorFile = Path.Combine(XmlHelper.XmlsPath, "errorfound");
+        var versionsFile = Path.Combine(XmlHelper.XmlsPath, "versions.xml");
+        var versions = File.ReadAllBytes(versionsFile);
+        var handler = HandledThread.GlobalExceptionHandler;
         try
         {
+            // A start that finds the crash marker opens the updater in recovery mode instead of the
+            // main window. (The crash handler below ends the message loop, so this comes first.)
+            File.WriteAllText(errorFile, "<ErrorFound/>");
+            Form opened = null;
+            EventHandler idle = null;
+            idle = (s, e) => { Application.Idle -= idle; opened = Application.OpenForms[0]; opened.Close(); };
+            Application.Idle += idle;
+            typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            Assert.True(Assert.IsType<UpdaterForm>(opened).CatastrophicMode);
+            Assert.False(File.Exists(versionsFile));
+            File.Delete(errorFile);
+
             typeof(Program).GetMethod("CurrentDomain_UnhandledException", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { null, new UnhandledExceptionEventArgs(new InvalidOperationException("boom"), false) });
 
@@ -35,7 +51,9 @@ public class StartupTests
         }
         finally
         {
+            HandledThread.GlobalExceptionHandler = handler;
             File.Delete(errorFile);
+            File.WriteAllBytes(versionsFile, versions);
         }
     }
 }

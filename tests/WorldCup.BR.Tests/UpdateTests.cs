@@ -98,6 +98,8 @@ namespace WorldCup.BR.Tests
         public void UpdateAppliesServerDataAndNewsThenFindsNoChanges()
         {
             StartServer();
+            // An update that is not applied, as when it is cancelled, leaves its pictures cached.
+            new DataUpdater { msgAction = s => { } }.Update(() => { });
             Assert.Equal(DataUpdater.UpdateResult.ChangesFound, RunUpdate());
             Assert.Contains("Baixando matches.xml", messages);
             Assert.Equal("Os dados foram atualizados com sucesso.", messages.Last());
@@ -123,6 +125,12 @@ namespace WorldCup.BR.Tests
             // "Conectando ao servidor..." then the error text.
             Assert.Equal(2, messages.Count);
             Assert.Equal(shipped[Path.Combine(XmlHelper.XmlsPath, "matches.xml")], File.ReadAllBytes(Path.Combine(XmlHelper.XmlsPath, "matches.xml")));
+
+            // A cancel ends only the update it was given to.
+            var updater = new DataUpdater();
+            updater.Cancel();
+            updater.msgAction = messages.Add;
+            Assert.Equal(DataUpdater.UpdateResult.ErrorsFound, updater.Update(() => { }));
         }
 
         [Theory]

@@ -174,7 +174,7 @@ namespace EvbeRex
 
 
 
-      string date = match.StrAttr("stage");
+      string date = Matches.MatchDate(match);
       details.Add(string.Format("{0} {1}", WCStrings.Current.Match, date));
 
 

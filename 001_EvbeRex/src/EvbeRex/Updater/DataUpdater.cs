@@ -38,8 +38,10 @@ namespace EvbeRex.Updater
             UpdateResult updateResult = UpdateResult.NoChangesFound;
             try
             {
-                // Only this run's downloads are applied by ApplyChanges.
+                // Only this run's downloads are applied by ApplyChanges, and only a cancel of this
+                // run stops it.
                 fileNames.Clear();
+                cancel = false;
                 CreateTemporaryDirectories();
                 msgAction(WCStrings.Current.ContactingServer);
                 startProgressIndicator();

@@ -130,12 +130,18 @@ namespace EvbeRex.Updater
                 {
                     //add imagesmapper
                     mappedImage = GetNewMapFor(item.Attribute("image").Value, imagesMapper);
-                    // The map entry is added before the download, so the next call to GetNewMapFor
-                    // sees this name as taken.
-                    imagesMapper.Add(mappedImage);
                     // Receives the attribute itself, which still holds the remote URL. The
                     // overwrite with the local name below must stay after this call.
                     this.PrepareImageFromUrl(item.Attribute("image"), mappedImage.Attribute("fileName").Value);
+                    // The map entry is added only once the picture is downloaded, and before the
+                    // next call to GetNewMapFor, which then sees this name as taken.
+                    imagesMapper.Add(mappedImage);
+                }
+                else if (!File.Exists(Path.Combine(XmlHelper.ImagesPath, mappedImage.Attribute("fileName").Value)))
+                {
+                    // Downloaded by an update that was cancelled or not applied: the cached picture
+                    // is applied with this one.
+                    this.filesToUpdate.Add(Path.Combine("Images", mappedImage.Attribute("fileName").Value));
                 }
 
                 item.SetAttributeValue("image", mappedImage.Attribute("fileName").Value);

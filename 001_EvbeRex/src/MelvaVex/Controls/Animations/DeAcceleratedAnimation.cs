@@ -10,7 +10,7 @@ namespace MelvaVex.Controls.Animations
     /// </summary>
     public class DeAcceleratedAnimation : IAnimation
     {
-        public bool Completed { get; private set; }
+        public bool Completed { get { return completed; } }
         public double DeAcceleration = 0.0005;
         private double currentVelocity;
         public int InitialValue;
@@ -33,6 +33,7 @@ namespace MelvaVex.Controls.Animations
             InitialVelocity = InitialVelocity > 0 ? Math.Min(InitialVelocity, MaxVelocity) : Math.Max(InitialVelocity, -MaxVelocity);
             this.currentVelocity = InitialVelocity;
             direction = Math.Sign(InitialVelocity);
+            completed = false;
             // This overwrites any DeAcceleration assigned before Reset, and always opposes the
             // initial direction.
             DeAcceleration = direction * -1 * DefaultDeAcceleration;
@@ -52,7 +53,7 @@ namespace MelvaVex.Controls.Animations
         {
             // With unscaled values, v0 = 0.85 and a = -0.0007 reach zero after about 1214 ms.
             this.currentVelocity = InitialVelocity + DeAcceleration * (Environment.TickCount - initialTicks);
-            if (Math.Sign(currentVelocity) == direction)
+            if (direction != 0 && Math.Sign(currentVelocity) == direction)
             {
                 // Displacement is average velocity times elapsed time. For the example above this
                 // travels about 0.5 * 0.85 * 1214 ≈ 516 units before stopping.
@@ -61,7 +62,8 @@ namespace MelvaVex.Controls.Animations
             }
             else
             {
-                // Stops once the velocity would change sign, instead of moving backwards.
+                // Stops once the velocity would change sign, instead of moving backwards, or at
+                // once with no initial velocity.
                 this.completed = true;
             }
         }

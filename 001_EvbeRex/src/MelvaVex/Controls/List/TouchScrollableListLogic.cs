@@ -29,7 +29,7 @@ namespace MelvaVex.Controls.List
         protected int lastFullyVisibleIndex;
         protected int lastVisibleIndex;
         protected int lastVisibleIndexY;
-        private Thread animationThread;
+        private HandledThread animationThread;
         
         private Control _theControl;
 
@@ -247,18 +247,40 @@ namespace MelvaVex.Controls.List
             internal ListPageBuffer Page(int index)
             {
                 // Indexes outside the window give null; keys inside it get a buffer on first
-                // access.
-                if (pages.ContainsKey(index))
+                // access. The UI thread and the page builder both get here, so the window is
+                // locked while it is read or changed.
+                lock (pages)
                 {
-                    if (pages[index] == null)
-                        pages[index] = new ListPageBuffer(Width, Height);
-                    return pages[index];
+                    if (pages.ContainsKey(index))
+                    {
+                        if (pages[index] == null)
+                            pages[index] = new ListPageBuffer(Width, Height);
+                        return pages[index];
+                    }
+                    return null;
                 }
-                return null;
+            }
+
+            /// <summary>
+            /// Aborts the page builder and waits for it to end. The abort is raised while the lock
+            /// is held, so it never lands in the middle of a change to the window.
+            /// </summary>
+            void StopBuildingPages()
+            {
+                lock (pages)
+                {
+                    if (BuildPagesThread != null)
+                    {
+                        BuildPagesThread.Abort();
+                        BuildPagesThread.Join();
+                    }
+                }
             }
 
             public void Dispose()
             {
+                // The builder must not draw on the buffers while they are disposed.
+                StopBuildingPages();
                 foreach (ListPageBuffer page in pages.Values)
                     if (page != null)
                         page.Dispose();
@@ -299,6 +321,8 @@ namespace MelvaVex.Controls.List
                 if (lastCurrentPage == pageIndex)
                     return;
                 lastCurrentPage = pageIndex;
+                // The previous builder is stopped before this thread changes the pages.
+                StopBuildingPages();
 
                 ListPageBuffer page = Page(pageIndex);
                 if (page == null)
@@ -306,8 +330,6 @@ namespace MelvaVex.Controls.List
                 else if (!page.Updated)
                     DrawPage(pageIndex);
 
-                if (BuildPagesThread != null)
-                    BuildPagesThread.Abort();
                 BuildPagesThread = new HandledThread(new Action(() =>
                 {
                     // Rebuilds a window of maxPages pages around the new page on a background
@@ -350,11 +372,14 @@ namespace MelvaVex.Controls.List
                 {
                     if (pageIndex < firstExistingIndex - 1)
                         BuildPage(pageIndex + 1);
-                    ListPageBuffer reused = pages[firstExistingIndex + maxPages - 1];
-                    pages.Remove(firstExistingIndex + maxPages - 1);
-                    reused.Reset();
-                    pages.Add(pageIndex, reused);
-                    firstExistingIndex--;
+                    lock (pages)
+                    {
+                        ListPageBuffer reused = pages[firstExistingIndex + maxPages - 1];
+                        pages.Remove(firstExistingIndex + maxPages - 1);
+                        reused.Reset();
+                        pages.Add(pageIndex, reused);
+                        firstExistingIndex--;
+                    }
 
                     DrawPage(pageIndex);
                 }
@@ -365,11 +390,14 @@ namespace MelvaVex.Controls.List
                     // becomes 1 to 20.
                     if (pageIndex > firstExistingIndex + maxPages)
                         BuildPage(firstExistingIndex + maxPages);
-                    ListPageBuffer reused = pages[firstExistingIndex];
-                    pages.Remove(firstExistingIndex);
-                    reused.Reset();
-                    pages.Add(pageIndex, reused);
-                    firstExistingIndex++;
+                    lock (pages)
+                    {
+                        ListPageBuffer reused = pages[firstExistingIndex];
+                        pages.Remove(firstExistingIndex);
+                        reused.Reset();
+                        pages.Add(pageIndex, reused);
+                        firstExistingIndex++;
+                    }
 
                     DrawPage(pageIndex);
                 }
@@ -660,7 +688,7 @@ namespace MelvaVex.Controls.List
 
             double velocity, deacceleration = DeAcceleration * -9 * Math.Sign(fromDelta);
             velocity = 0;
-            while (!stopAnimation && fromDelta > 0 ? pagingCurrentY > pointShift : pagingCurrentY < pointShift)
+            while (!stopAnimation && (fromDelta > 0 ? pagingCurrentY > pointShift : pagingCurrentY < pointShift))
             {
                 velocity = deacceleration * (Environment.TickCount - start);
                 SafeInvoke(new Action(() => { DrawCurrentView(controlGr); }));
@@ -677,6 +705,12 @@ namespace MelvaVex.Controls.List
         public void OnMouseDown(MouseEventArgs e)
         {
             e = NormalizeMouseEventArgs(e);
+            // A touch may come before the first paint after Bounds or SourceItems changed, so the
+            // pages are made as Draw makes them.
+            if (Pages == null)
+                CreateGraphicBuffers();
+            if (!Pages.Page(pagingCurrent).Updated)
+                Pages.SetCurrentPage(pagingCurrent);
             // A new touch stops any running scroll or bounce.
             stopAnimation = true;
             cannotBeClick = false;
@@ -758,11 +792,11 @@ namespace MelvaVex.Controls.List
                     double velocity = (double)(e.Y - lastMeaningfulPoint.Y) / (Environment.TickCount - lastMeaningfulInstant);
                     // The flick runs on its own thread and redraws through SafeInvoke, so the UI
                     // thread stays free to deliver the touch that stops it.
-                    HandledThread thread = new HandledThread(new Action(() =>
+                    animationThread = new HandledThread(new Action(() =>
                     {
                         AnimateScroll(velocity);
                     }));
-                    thread.Start();
+                    animationThread.Start();
                 }
             }
 
@@ -855,6 +889,7 @@ namespace MelvaVex.Controls.List
             get { return selectedItem; }
             set
             {
+                selectedItem = value;
                 CurrentIndex = value == null ? -1 : sourceItems.IndexOf(value);
             }
         }
@@ -868,7 +903,10 @@ namespace MelvaVex.Controls.List
             set
             {
                 if (currentIndex != value || currentIndex >= sourceItems.Count)
+                {
                     currentIndex = value;
+                    raise();
+                }
             }
         }
 

@@ -258,7 +258,9 @@ namespace MelvaVex.Controls.Panorama
 
 		void DrawTitle(Graphics gr, int y)
 		{
-			DrawTitleAction(gr, titleX, y);
+			// With no Title set there is nothing to draw.
+			if (DrawTitleAction != null)
+				DrawTitleAction(gr, titleX, y);
 		}
 		
 		protected override void OnMouseDown(MouseEventArgs e)
@@ -448,9 +450,14 @@ namespace MelvaVex.Controls.Panorama
 		    currentSectionTitleX = 0;
 		}
 		
+		/// <summary>
+		/// The sections added next start over at the first one, with the title at its start.
+		/// </summary>
 		public void ClearSections()
 		{
 			this.sections.Clear();
+			this.currentSectionIndex = 0;
+			this.titleX = 0;
 		}
 		
 		/// <summary>

@@ -110,7 +110,9 @@ namespace MelvaVex.Controls.Panorama
                     // height of 300 with a delta of 40 gives a viewport at Y 40 that is 260 high.
                     realBounds = new Rectangle(bounds.X, Panorama.SectionContentDelta, bounds.Width, bounds.Height - Panorama.SectionContentDelta);
 
-                    // The content bitmap is rebuilt and redrawn only when Bounds actually changes.
+                    // The content bitmap is rebuilt and redrawn only when Bounds actually changes; the
+                    // old one is released first.
+                    Dispose();
                     offBmp = new Bitmap(bounds.Width, CalculateContentHeight());
                     offGr = Graphics.FromImage(offBmp);
                     // After a resize, Draw stops mirroring into OffGr until a caller assigns it
@@ -144,8 +146,8 @@ namespace MelvaVex.Controls.Panorama
                 // so OnMouseUp handles any overscroll.
                 currentY += prevY - e.Y;
 
+                // Draw also copies the frame into OffGr when there is one.
                 Draw(new PaintEventArgs(controlGr, Bounds));
-                Draw(new PaintEventArgs(OffGr, Bounds));
             }
 
             prevY = e.Y;

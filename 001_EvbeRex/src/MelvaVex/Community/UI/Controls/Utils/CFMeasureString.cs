@@ -19,6 +19,9 @@ namespace MelvaVex.Community.UI.Controls.Utils
 		[DllImport("coredll.dll")]
 		static private extern IntPtr SelectObject(IntPtr hDC, IntPtr hObject);
 
+		[DllImport("coredll.dll")]
+		static private extern bool DeleteObject(IntPtr hObject);
+
 		private const int DT_CALCRECT = 1024, DT_WORDBREAK = 16, DT_EDITCONTROL = 8192;
 
 		private struct Rect
@@ -50,9 +53,10 @@ namespace MelvaVex.Community.UI.Controls.Utils
 			IntPtr hFont = font.ToHfont();
 			IntPtr hLastFont = SelectObject(hDC, hFont);
 			DrawText(hDC, text, text.Length, ref r, parms);
-			// The previous font is restored before the DC is released.
+			// The previous font is restored before the DC is released and the font deleted.
 			SelectObject(hDC, hLastFont);
 			gr.ReleaseHdc(hDC);
+			DeleteObject(hFont);
 
 			return new Size(r.Right - r.Left, r.Bottom - r.Top);
 		}
