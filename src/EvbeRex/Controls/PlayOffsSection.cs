@@ -40,10 +40,10 @@ namespace EvbeRex.Controls
 
             offGr.AdvancedDrawString().FontSize(10).Bold(false).Color(Color.Tan).MoveTo(0, 0).Text(WorldCup.Localization.WCStrings.Current.RoundOf16);
 
-            // diff is the top of the current row and moves down as each row is drawn.
-            int diff = cellHeight * 2 + DpiHelper.Scale(50);
-            AddStageArea(0, 0, realBounds.Width, diff, "stage|Round of 16", true);
-            AddStageArea(0, diff, realBounds.Width, cellHeight + DpiHelper.Scale(50), "stage|Quarter-finals", false);
+            // rowTop moves down as each row is drawn.
+            int rowTop = cellHeight * 2 + DpiHelper.Scale(50);
+            AddStageArea(0, 0, realBounds.Width, rowTop, "stage|Round of 16", true);
+            AddStageArea(0, rowTop, realBounds.Width, cellHeight + DpiHelper.Scale(50), "stage|Quarter-finals", false);
 
             // Each of the four columns holds two round-of-16 boxes, the second shifted right and
             // down, above one quarter-final box. Lines are drawn before the boxes so the boxes
@@ -51,32 +51,32 @@ namespace EvbeRex.Controls
             for (int i = 0; i < 4; i++)
             {
                 int baseX = i * (cell + cellPad * 2);
-                offGr.DrawLine(pen, baseX + cell / 2, DpiHelper.Scale(30), baseX + cell / 2, diff + DpiHelper.Scale(30));
-                offGr.DrawLine(pen, baseX + cell / 2 + cellPad * 2, cellHeight + DpiHelper.Scale(35), baseX + cell / 2 + cellPad * 2, diff + DpiHelper.Scale(30));
+                offGr.DrawLine(pen, baseX + cell / 2, DpiHelper.Scale(30), baseX + cell / 2, rowTop + DpiHelper.Scale(30));
+                offGr.DrawLine(pen, baseX + cell / 2 + cellPad * 2, cellHeight + DpiHelper.Scale(35), baseX + cell / 2 + cellPad * 2, rowTop + DpiHelper.Scale(30));
                 // Ids 49 to 56 are taken in pairs. MatchIdMapper reorders 51 to 54, so the columns
                 // hold 49/50, 53/54, 52/51 and 55/56.
                 DrawBox(baseX, DpiHelper.Scale(30), XmlData.Matches.ById(MatchIdMapper(i * 2 + 49)));
                 DrawBox(cell / 2 + cellPad + baseX, cellHeight + DpiHelper.Scale(35), XmlData.Matches.ById(MatchIdMapper(i * 2 + 50)));
             }
 
-            offGr.AdvancedDrawString().FontSize(10).Bold(false).Color(Color.Tan).MoveTo(0, diff).Text(WorldCup.Localization.WCStrings.Current.QuarterFinals);
+            offGr.AdvancedDrawString().FontSize(10).Bold(false).Color(Color.Tan).MoveTo(0, rowTop).Text(WorldCup.Localization.WCStrings.Current.QuarterFinals);
 
             // Each box sits at its column's baseX + cellPad, so both lines from the column above
             // end inside it.
-            DrawBox(cellPad, diff + DpiHelper.Scale(30), XmlData.Matches.ById(58));
-            DrawBox(cellPad * 3 + cell, diff + DpiHelper.Scale(30), XmlData.Matches.ById(57));
-            DrawBox(cellPad * 5 + cell * 2, diff + DpiHelper.Scale(30), XmlData.Matches.ById(59));
-            DrawBox(cellPad * 7 + cell * 3, diff + DpiHelper.Scale(30), XmlData.Matches.ById(60));
+            DrawBox(cellPad, rowTop + DpiHelper.Scale(30), XmlData.Matches.ById(58));
+            DrawBox(cellPad * 3 + cell, rowTop + DpiHelper.Scale(30), XmlData.Matches.ById(57));
+            DrawBox(cellPad * 5 + cell * 2, rowTop + DpiHelper.Scale(30), XmlData.Matches.ById(59));
+            DrawBox(cellPad * 7 + cell * 3, rowTop + DpiHelper.Scale(30), XmlData.Matches.ById(60));
 
-            // These are taken from the quarter-final row before diff moves on. They give the
+            // These are taken from the quarter-final row before rowTop moves on. They give the
             // bottom of the quarter-final boxes, a joining level 10 scaled pixels below, and the
             // level just under the semi-final boxes.
-            int secondLinesStart = diff + DpiHelper.Scale(30) + cellHeight;
-            int semifinalsLinesStart = diff + DpiHelper.Scale(40) + cellHeight;
-            int finalStartLine = diff + cellHeight + DpiHelper.Scale(90) + cellHeight;
+            int secondLinesStart = rowTop + DpiHelper.Scale(30) + cellHeight;
+            int semifinalsLinesStart = rowTop + DpiHelper.Scale(40) + cellHeight;
+            int finalStartLine = rowTop + cellHeight + DpiHelper.Scale(90) + cellHeight;
 
-            diff += cellHeight + DpiHelper.Scale(50);
-            AddStageArea(0, diff, realBounds.Width, cellHeight + DpiHelper.Scale(50), "stage|Semi-finals", true);
+            rowTop += cellHeight + DpiHelper.Scale(50);
+            AddStageArea(0, rowTop, realBounds.Width, cellHeight + DpiHelper.Scale(50), "stage|Semi-finals", true);
 
             offGr.DrawLine(pen, cellPad + cell / 2, secondLinesStart, cellPad + cell / 2, semifinalsLinesStart);
             offGr.DrawLine(pen, cellPad * 3 + cell + cell / 2, secondLinesStart, cellPad * 3 + cell + cell / 2, semifinalsLinesStart);
@@ -90,26 +90,26 @@ namespace EvbeRex.Controls
             // line.
             offGr.DrawLine(pen, cellPad + cell, finalStartLine, cellPad * 5 + cell * 2 + cell, finalStartLine);
 
-            offGr.AdvancedDrawString().FontSize(10).Bold(false).Color(Color.Tan).MoveTo(0, diff).Text(WorldCup.Localization.WCStrings.Current.SemiFinals);
+            offGr.AdvancedDrawString().FontSize(10).Bold(false).Color(Color.Tan).MoveTo(0, rowTop).Text(WorldCup.Localization.WCStrings.Current.SemiFinals);
 
-            AddStageArea(0, diff + cellHeight + DpiHelper.Scale(50), realBounds.Width, cellHeight + cellPad * 4, "stage|Third Place", false);
+            AddStageArea(0, rowTop + cellHeight + DpiHelper.Scale(50), realBounds.Width, cellHeight + cellPad * 4, "stage|Third Place", false);
 
-            DrawBox(cellPad * 2 + cell / 2, diff + DpiHelper.Scale(30), XmlData.Matches.ById(61));
-            DrawBox(cellPad * 6 + cell * 5 / 2, diff + DpiHelper.Scale(30), XmlData.Matches.ById(62));
+            DrawBox(cellPad * 2 + cell / 2, rowTop + DpiHelper.Scale(30), XmlData.Matches.ById(61));
+            DrawBox(cellPad * 6 + cell * 5 / 2, rowTop + DpiHelper.Scale(30), XmlData.Matches.ById(62));
 
-            diff += cellHeight + DpiHelper.Scale(50);
-            offGr.AdvancedDrawString().FontSize(10).Bold(false).Color(Color.Tan).MoveTo(0, diff).Text(WorldCup.Localization.WCStrings.Current.ThirdPlace);
+            rowTop += cellHeight + DpiHelper.Scale(50);
+            offGr.AdvancedDrawString().FontSize(10).Bold(false).Color(Color.Tan).MoveTo(0, rowTop).Text(WorldCup.Localization.WCStrings.Current.ThirdPlace);
             // Starts at the same x as the vertical line into the final and runs at half the
             // third-place box height.
-            offGr.DrawLine(pen, cellPad * 6 + cell * 2, diff + cellHeight / 2, cellPad * 6 + cell * 5 / 2, diff + cellHeight / 2);
-            DrawBox(cellPad * 6 + cell * 5 / 2, diff, XmlData.Matches.ById(63));
+            offGr.DrawLine(pen, cellPad * 6 + cell * 2, rowTop + cellHeight / 2, cellPad * 6 + cell * 5 / 2, rowTop + cellHeight / 2);
+            DrawBox(cellPad * 6 + cell * 5 / 2, rowTop, XmlData.Matches.ById(63));
 
-            diff += cellHeight + cellPad * 4;
+            rowTop += cellHeight + cellPad * 4;
             // The final area runs to the bottom of the offscreen bitmap.
-            AddStageArea(0, diff, realBounds.Width, offBmp.Height - diff, "stage|Final", true);
-            offGr.AdvancedDrawString().FontSize(10).Bold(false).Color(Color.Tan).MoveTo(0, diff).Text(WorldCup.Localization.WCStrings.Current.Final);
-            DrawBox(cellPad*6 + cell*3/2, diff, XmlData.Matches.ById(64));
-            offGr.DrawLine(pen, cellPad * 6 + cell * 2, finalStartLine, cellPad * 6 + cell * 2, diff);
+            AddStageArea(0, rowTop, realBounds.Width, offBmp.Height - rowTop, "stage|Final", true);
+            offGr.AdvancedDrawString().FontSize(10).Bold(false).Color(Color.Tan).MoveTo(0, rowTop).Text(WorldCup.Localization.WCStrings.Current.Final);
+            DrawBox(cellPad*6 + cell*3/2, rowTop, XmlData.Matches.ById(64));
+            offGr.DrawLine(pen, cellPad * 6 + cell * 2, finalStartLine, cellPad * 6 + cell * 2, rowTop);
         }
 
         private void AddStageArea(int x, int y, int w, int h, string stage, bool fill)

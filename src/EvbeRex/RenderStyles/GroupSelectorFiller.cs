@@ -25,12 +25,12 @@ namespace EvbeRex.RenderStyles
         void Parse(System.Xml.Linq.XElement group)
         {
             Name = (string)group.Attribute("name");
-            var teamsElement = group.Element("positions");
+            var positions = group.Element("positions");
             // A group without a positions element makes this throw. Each position's team id
             // becomes a flag image name, such as id + ".gif".
-            foreach (var teams in teamsElement.Elements("position"))
+            foreach (var position in positions.Elements("position"))
             {
-                Flags.Add( (string) teams.Attribute("team") + ".gif");
+                Flags.Add( (string) position.Attribute("team") + ".gif");
             }
         }
 

@@ -28,10 +28,10 @@ namespace EvbeRex.RenderStyles
         {
             // Loaded only to read the flag's size; the file name is the "team" attribute plus
             // ".gif".
-            var i = ResourceManager.Instance.GetBitmapFromEmbeddedResource(string.Format("{0}.gif", EvbeRex.XmlData.XmlHelper.StrAttr(team, "team")), System.Reflection.Assembly.GetExecutingAssembly());
+            var flag = ResourceManager.Instance.GetBitmapFromEmbeddedResource(string.Format("{0}.gif", EvbeRex.XmlData.XmlHelper.StrAttr(team, "team")), System.Reflection.Assembly.GetExecutingAssembly());
             // The flag is scaled to the row height with its aspect ratio kept. For example, a
             // 30x20 gif in a 50-pixel row becomes 75 pixels wide.
-            Rectangle flagPicBounds = new Rectangle(Bounds.Left, Bounds.Top, (Bounds.Height * i.Width) / i.Height, Bounds.Height);
+            Rectangle flagPicBounds = new Rectangle(Bounds.Left, Bounds.Top, (Bounds.Height * flag.Width) / flag.Height, Bounds.Height);
             Graphics.DrawEmbeddedImage(EvbeRex.XmlData.XmlHelper.StrAttr(team, "team") + ".gif", flagPicBounds);
             // Drawn after the flag so the shadow lies on top of it.
             Graphics.DrawPng(@"diagonalshadow.png", flagPicBounds);

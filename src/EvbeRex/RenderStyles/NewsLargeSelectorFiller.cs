@@ -11,7 +11,7 @@ namespace EvbeRex.RenderStyles
     public class NewsLargeSelectorFiller : TouchListFillerBase
     {
         private System.Xml.Linq.XElement item;
-        private int sideLenght;
+        private int sideLength;
 
         public NewsLargeSelectorFiller(System.Xml.Linq.XElement item)
         {
@@ -25,11 +25,11 @@ namespace EvbeRex.RenderStyles
         /// </summary>
         public override int CalculateHeight(int width)
         {
-            sideLenght = width;
+            sideLength = width;
             int minrequired = DpiHelper.Scale(40) + Graphics.AdvancedDrawString().Bold(true).FontSize(12).TryCalculateHeight(XmlHelper.StrAttr(item, "title"), DpiHelper.Scale(180)) +
                     Graphics.AdvancedDrawString().Bold(false).FontSize(10).TryCalculateHeight(XmlHelper.StrAttr(item, "description"), DpiHelper.Scale(180));
-            sideLenght = Math.Max(width, minrequired);
-            return sideLenght;
+            sideLength = Math.Max(width, minrequired);
+            return sideLength;
         }
 
         public override void Draw()
@@ -38,7 +38,7 @@ namespace EvbeRex.RenderStyles
             if (XmlHelper.StrAttrOrEmpty(item, "image") == string.Empty)
             {
                 Bitmap bmp = ResourceManager.Instance.GetBitmapFromEmbeddedResource("worldcup.png", Assembly.GetExecutingAssembly());
-                Graphics.DrawImage(bmp, new Rectangle(Bounds.Left + DpiHelper.Scale(70), Bounds.Top, sideLenght, sideLenght), new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
+                Graphics.DrawImage(bmp, new Rectangle(Bounds.Left + DpiHelper.Scale(70), Bounds.Top, sideLength, sideLength), new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
             }
             else
             {
@@ -46,7 +46,7 @@ namespace EvbeRex.RenderStyles
                 // drawing.
                 using (Bitmap bmp = new Bitmap(Path.Combine(XmlHelper.ImagesPath, XmlHelper.StrAttr(item, "image"))))
                 {
-                    Graphics.DrawImage(bmp, new Rectangle(Bounds.Left + DpiHelper.Scale(70), Bounds.Top, sideLenght, sideLenght), new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
+                    Graphics.DrawImage(bmp, new Rectangle(Bounds.Left + DpiHelper.Scale(70), Bounds.Top, sideLength, sideLength), new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
                 }
             }
 

@@ -76,14 +76,14 @@ namespace EvbeRex.Updater
                     {
                         updateResult = UpdateResult.ChangesFound;
                         msgAction(String.Format(WCStrings.Current.DownloadingX, filename));
-                        DonwLoadFile(baseAddress + filename, CombineInsideFolder(XmlData.XmlHelper.TempXmlsPath, filename));
+                        DownloadFile(baseAddress + filename, CombineInsideFolder(XmlData.XmlHelper.TempXmlsPath, filename));
                         fileNames.Add(filename);
                     }
                 }
 
                 msgAction(String.Format(WCStrings.Current.DownloadingX, WCStrings.Current.FeedName));
                 // The local news.xml entry is passed through and may be null.
-                NewsUpdater upd = new NewsUpdater(WCStrings.Current.FeedUrl, msgAction, currentVersions.Elements("fileversion").Where(x => x.StrAttr("filename") == "news.xml").FirstOrDefault(), fileNames, newVersions, DonwLoadFile);
+                NewsUpdater upd = new NewsUpdater(WCStrings.Current.FeedUrl, msgAction, currentVersions.Elements("fileversion").Where(x => x.StrAttr("filename") == "news.xml").FirstOrDefault(), fileNames, newVersions, DownloadFile);
                 if (upd.ReadData())
                     updateResult = UpdateResult.ChangesFound;
 
@@ -146,7 +146,7 @@ namespace EvbeRex.Updater
             return somethingWasUpdated;
         }
 
-        internal void DonwLoadFile(string fileUrl, string targetPath)
+        internal void DownloadFile(string fileUrl, string targetPath)
         {
             // Backslashes become slashes and the whole URL is lowercased, so server paths are
             // requested in lower case.

@@ -14,7 +14,7 @@ namespace EvbeRex.Updater
     public class NewsUpdater
     {
         private string _feedURI = null;
-        private XElement theXElement = null;
+        private XElement extractedNews = null;
         private string newRSSVersion = null;
         private string currentRSSVersion = null;
         private string imagesmapperFileName = "imagesmapper.xml";
@@ -70,8 +70,8 @@ namespace EvbeRex.Updater
                 // re-extraction.
                 if (currentRSSVersion != newRSSVersion)
                 {
-                    theXElement = this.ExtractFirstNews(xElement, 10);
-                    theXElement.Save(Path.Combine(XmlHelper.TempXmlsPath, "news.xml"));
+                    extractedNews = this.ExtractFirstNews(xElement, 10);
+                    extractedNews.Save(Path.Combine(XmlHelper.TempXmlsPath, "news.xml"));
                     this.filesToUpdate.Add("news.xml");
                     this.newVersions.Add(new XElement("fileversion", new XAttribute("filename", "news.xml"), new XAttribute("version", newRSSVersion)));
                     return true;

@@ -165,11 +165,11 @@ namespace EvbeRex.XmlData
         public static DateTime ParseNewsDate(string text)
         {
             var day = short.Parse(text.Substring(5, 2));
-            var mon = Month[text.Substring(8, 3)];
-            var yea = short.Parse(text.Substring(12, 4));
-            var hou = short.Parse(text.Substring(17, 2));
+            var month = Month[text.Substring(8, 3)];
+            var year = short.Parse(text.Substring(12, 4));
+            var hour = short.Parse(text.Substring(17, 2));
             var min = short.Parse(text.Substring(20, 2));
-            return new DateTime(yea, mon, day, hou, min, 0, DateTimeKind.Utc);
+            return new DateTime(year, month, day, hour, min, 0, DateTimeKind.Utc);
         }
 
         public static string TeamNameAttr(this XElement element, string name)

@@ -503,22 +503,22 @@ namespace MelvaVex.Controls.List
             }
         }
 
-        private void DrawItem(PaintEventArgs e, int i, int y, Action<TouchListFillerBase> doSomething)
+        private void DrawItem(PaintEventArgs e, int i, int y, Action<TouchListFillerBase> withFiller)
         {
-            TouchListFillerBase tlitem;
+            TouchListFillerBase filler;
             // The default filler is one static instance shared by all items, so set-up, measuring
             // and drawing run under one lock. The callback runs inside it, before the next item
             // reconfigures the filler.
             lock (FillerLocker)
             {
-                tlitem = FillerResolver(sourceItems[i]);
-                tlitem.ItemData = sourceItems[i];
-                tlitem.Index = i;
-                tlitem.IsSelected = (i == currentIndex);
+                filler = FillerResolver(sourceItems[i]);
+                filler.ItemData = sourceItems[i];
+                filler.Index = i;
+                filler.IsSelected = (i == currentIndex);
                 DpiHelper.Graphics = controlGr;
-                tlitem.Graphics = e.Graphics;
-                tlitem.CalculateBounds(y, e.ClipRectangle.Width - 1);
-                doSomething(tlitem);
+                filler.Graphics = e.Graphics;
+                filler.CalculateBounds(y, e.ClipRectangle.Width - 1);
+                withFiller(filler);
             }
         }
 
@@ -841,7 +841,7 @@ namespace MelvaVex.Controls.List
             return index;
         }
 
-        private int GetIndexOnPage(ListPageBuffer page, int GetIndexForY)
+        private int GetIndexOnPage(ListPageBuffer page, int requestedY)
         {
             int index = -1;
             if (page.TopBookmark.Index != -1)
@@ -851,12 +851,12 @@ namespace MelvaVex.Controls.List
                 // Replays the layout from the top bookmark without drawing, stopping at the first
                 // item whose bottom is at or below the requested Y. A Y at or above the top
                 // bookmark gives -1.
-                while (index == -1 && y < GetIndexForY && i < sourceItems.Count)
+                while (index == -1 && y < requestedY && i < sourceItems.Count)
                 {
                     DrawItem(e, i, y, (f) =>
                     {
                         y = f.Bounds.Bottom;
-                        if (GetIndexForY <= f.Bounds.Bottom)
+                        if (requestedY <= f.Bounds.Bottom)
                             index = i;
                     });
                     i++;

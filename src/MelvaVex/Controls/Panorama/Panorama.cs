@@ -125,9 +125,9 @@ namespace MelvaVex.Controls.Panorama
 				CreateGraphicBuffers();
 			sections[currentSectionIndex].StopAnimations();
 			
-			using (var transititionBmp = new Bitmap(this.Width, this.Height))
+			using (var transitionBmp = new Bitmap(this.Width, this.Height))
 			{
-				using (var transititionGr = Graphics.FromImage(transititionBmp))
+				using (var transitionGr = Graphics.FromImage(transitionBmp))
 				{
 					using (var contentBmp = new Bitmap(this.Width, this.Height))
 					using (var contentGr = Graphics.FromImage(contentBmp))
@@ -136,41 +136,41 @@ namespace MelvaVex.Controls.Panorama
 						var srcRect = new Rectangle(0, SectionContentDelta, this.Width, this.Height - SectionContentDelta);
 
 						Action<int> drawTitleTransition = delegate(int v) {
-							transititionGr.Clear(Color.Black);
-							this.DrawTitle(transititionGr, v);
+							transitionGr.Clear(Color.Black);
+							this.DrawTitle(transitionGr, v);
 						};
 						// All three animations paint into the same frame. This one clears it to
-						// black, so it has to run before the others paint each frame. Only ty
-						// copies the frame to the screen, so it is added last.
-						var yBy = new TimeBoxedAnimation { InitialValue = show ? -SectionContentDelta : 0,
+						// black, so it has to run before the others paint each frame. Only the
+						// content animation copies the frame to the screen, so it is added last.
+						var titleAnimation = new TimeBoxedAnimation { InitialValue = show ? -SectionContentDelta : 0,
 							TargetValue = show ? 0 : -SectionContentDelta, OnAnimation = drawTitleTransition };
 						
 						Action<int> drawSectionTitleTransition = delegate(int v) {
-							this.sections[currentSectionIndex].DrawTitle(transititionGr, v, SectionTitleDelta);
+							this.sections[currentSectionIndex].DrawTitle(transitionGr, v, SectionTitleDelta);
 						};
-						var xBy = new TimeBoxedAnimation { InitialValue = show ? -offBmp.Width : 0,
+						var sectionTitleAnimation = new TimeBoxedAnimation { InitialValue = show ? -offBmp.Width : 0,
 							TargetValue = show ? 0 : -offBmp.Width, OnAnimation = drawSectionTitleTransition };
 						
 						
 						// Content rises from the bottom edge to just under the title band, or
 						// sinks back down when hiding.
-						var ty = new TimeBoxedAnimation { InitialValue = show ? offBmp.Height : SectionContentDelta,
+						var contentAnimation = new TimeBoxedAnimation { InitialValue = show ? offBmp.Height : SectionContentDelta,
 							TargetValue = show ? SectionContentDelta : offBmp.Height,
-							OnAnimation = delegate(int v) { transititionGr.DrawImage(contentBmp, new Rectangle(0, v, this.Width, this.Height - SectionContentDelta), srcRect, GraphicsUnit.Pixel);
-								this.controlGr.DrawImage(transititionBmp, 0, 0); }};
+							OnAnimation = delegate(int v) { transitionGr.DrawImage(contentBmp, new Rectangle(0, v, this.Width, this.Height - SectionContentDelta), srcRect, GraphicsUnit.Pixel);
+								this.controlGr.DrawImage(transitionBmp, 0, 0); }};
 						var sb = new StoryBoard();
-						sb.AddAnimation(yBy);
-						sb.AddAnimation(xBy);
-						sb.AddAnimation(ty);
+						sb.AddAnimation(titleAnimation);
+						sb.AddAnimation(sectionTitleAnimation);
+						sb.AddAnimation(contentAnimation);
 						sb.AnimateSync();
 					}
 
 					// The composed frame goes to offBmp as well as the screen, so later repaints
 					// from the buffer match the end of the transition.
 					if (show)
-						DrawSpyNextSection(new PaintEventArgs(transititionGr, this.ClientRectangle));
+						DrawSpyNextSection(new PaintEventArgs(transitionGr, this.ClientRectangle));
 				}
-				this.offGr.DrawImage(transititionBmp, 0, 0);
+				this.offGr.DrawImage(transitionBmp, 0, 0);
 				this.controlGr.DrawImage(offBmp, 0, 0);
 			}
 			// While false, all mouse input is ignored.
