@@ -211,7 +211,7 @@ namespace EvbeRex
       this.touchScrollableList1.ListLogic.FillerResolver = delegate(object o)
       {
         return o is string ?
-                 titleFiller as TouchListFillerBase :
+                 titleFiller :
                  o as TouchListFillerBase;
       };
 

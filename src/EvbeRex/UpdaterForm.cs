@@ -135,7 +135,7 @@ namespace EvbeRex
         {
             if (action == null)
                 return;
-            if (this.IsDisposed || this.IsDisposed)
+            if (this.IsDisposed)
                 return;
             this.Invoke(action);
         }

@@ -65,7 +65,7 @@ namespace EvbeRex.RenderStyles
                 .MoveTo(Bounds.X + DpiHelper.Scale(45), scoreBottom).Text(XmlHelper.TeamNameAttr(Match, "team2"))
                 .MoveTo(Bounds.X + DpiHelper.Scale(2), Bounds.Y + DpiHelper.Scale(20)).Bold(false).Color(Color.LightGray).FontSize(8).Text(XmlHelper.StrAttr(Match, "stadium"))
                 .MoveX(Bounds.Right - DpiHelper.Scale(3)).Color(Color.Gray).FontSize(7).TextRight(WCStrings.MapStatus(XmlHelper.StrAttr(Match, "status")))
-                .MoveTo(Bounds.Right - DpiHelper.Scale(3), Bounds.Top).FontSize(9).Bold().Color(Color.Tan).TextRight(WCStrings.MapStage(XmlHelper.StrAttr(Match, "stage")));;
+                .MoveTo(Bounds.Right - DpiHelper.Scale(3), Bounds.Top).FontSize(9).Bold().Color(Color.Tan).TextRight(WCStrings.MapStage(XmlHelper.StrAttr(Match, "stage")));
 
             // The separator uses the last pixel row inside Bounds, so it stays within this row.
             Graphics.DrawLine(ResourceManager.Instance.GetPen(Color.FromArgb(50, 50, 50), 1), Bounds.Left, Bounds.Bottom - 1, Bounds.Right -1, Bounds.Bottom - 1);

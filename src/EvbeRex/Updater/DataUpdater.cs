@@ -133,7 +133,6 @@ namespace EvbeRex.Updater
         public bool ApplyChanges()
         {
             msgAction(WCStrings.Current.ApplyingChanges);
-            bool somethingWasUpdated = true;
             foreach (string fileName in fileNames)
             {
                 CopyFile(CombineInsideFolder(XmlData.XmlHelper.TempXmlsPath, fileName), CombineInsideFolder(XmlData.XmlHelper.XmlsPath, fileName));
@@ -143,7 +142,7 @@ namespace EvbeRex.Updater
             newVersions.Save(Path.Combine(XmlData.XmlHelper.XmlsPath, "versions.xml"));
 
             msgAction(WCStrings.Current.YourDataIsNowUpdated);
-            return somethingWasUpdated;
+            return true;
         }
 
         internal void DownloadFile(string fileUrl, string targetPath)

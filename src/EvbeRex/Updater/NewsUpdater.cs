@@ -54,7 +54,6 @@ namespace EvbeRex.Updater
             }
         }
 
-        private static Action<string> ed;
         private Action<string> msgAction = new Action<string>((s) => { });
 
         public string ErrorMessage { get; private set; }
@@ -186,12 +185,11 @@ namespace EvbeRex.Updater
             Directory.CreateDirectory(imagesCache);
             //change image size
             string source = ((string)xAttribute).Replace(@"small", @"medium");
-            string imageLocalName = fileName;
 
             // Every download reuses this one temp file. The using block disposes the Bitmap, which
             // holds the file open, before the next download overwrites it.
             string localTempPath = Path.Combine(imagesCache, "temp.jpg");
-            string fullpath = Path.Combine(imagesCache, imageLocalName);
+            string fullpath = Path.Combine(imagesCache, fileName);
             downloadFile(source, localTempPath);
             using (Bitmap img = new Bitmap(localTempPath))
             {
@@ -203,7 +201,7 @@ namespace EvbeRex.Updater
             }
 
             // Relative to TempXmlsPath, like "news.xml".
-            this.filesToUpdate.Add(Path.Combine("Images", imageLocalName));
+            this.filesToUpdate.Add(Path.Combine("Images", fileName));
         }
     }
 }

@@ -112,7 +112,7 @@ namespace EvbeRex.XmlData
                 XElement teamsFile = LoadFile("teams.xml");
                 foreach (XElement team in teamsFile.Elements("team"))
                 {
-                    Teams.Add((string)team.Attribute("id"), (string)team.Attribute("name")); ;
+                    Teams.Add((string)team.Attribute("id"), (string)team.Attribute("name"));
                 }
             }
             // Unknown ids fall back to the id itself. A null id makes ContainsKey throw.

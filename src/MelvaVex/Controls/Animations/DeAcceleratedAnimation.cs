@@ -16,7 +16,7 @@ namespace MelvaVex.Controls.Animations
         public int InitialValue;
         public double InitialVelocity;
         public int MinValue;
-        public int MaxValue = 32767;
+        public int MaxValue = short.MaxValue;
         private int direction;
         private int initialTicks;
         private bool completed;

@@ -53,7 +53,6 @@ namespace MelvaVex.Controls.List
         TouchDirection touchDirection = TouchDirection.Unknown;
         private EventHandler _ItemClicked;
         protected object selectedItem;
-        bool handlingOnMouseUp = false;
         public Graphics OffGr { get; set; }
 
         public event EventHandler SelectedItemChanged
@@ -624,9 +623,6 @@ namespace MelvaVex.Controls.List
             // Deceleration always points against the direction of motion.
             double deacceleration = initialVelocity > 0 ? -DeAcceleration : DeAcceleration;
 
-            int thisHeight = 0;
-            SafeInvoke(() => { thisHeight = Height; });
-
             bool limitReached = false;
             int newPosition = 0, prevPosition = 0;
             double velocity = initialVelocity;
@@ -772,8 +768,6 @@ namespace MelvaVex.Controls.List
         public void OnMouseUp(MouseEventArgs e)
         {
             e = NormalizeMouseEventArgs(e);
-            handlingOnMouseUp = true;
-            handlingOnMouseUp = false;
             if (_theControl.IsDisposed)
                 return;
 

@@ -234,7 +234,6 @@ namespace MelvaVex.Controls.Panorama
 				using (var preSectionBmp = new Bitmap(Width, Height))
 				using (var preSectionGr = Graphics.FromImage(preSectionBmp))
 				{
-					var spyWidth = this.spyWidth;
 					// OffGr is cleared so the section draws straight into preSectionGr rather than
 					// into the shared buffer.
 					this.DrawBackground(new PaintEventArgs(preSectionGr, this.ClientRectangle));
