@@ -15,7 +15,7 @@ using Xunit;
 namespace WorldCup.BR.Tests
 {
     /// <summary>
-    /// The update job against the stand-in server stubs/dataserver.py; each test restores the shipped XmlData.
+    /// Updates against the stand-in server stubs/dataserver.py; each test restores the shipped XmlData.
     /// </summary>
     public class UpdateTests : IDisposable
     {
